@@ -631,18 +631,18 @@ namespace AnalyzeMemory
                     if (inspectList.Length != 0)
                         continue;
 
-                    var row = table.Select(string.Format("Index = '{0}' AND Time = '{1}'", table.Rows[i]["Index"], table.Rows[i]["Time"]));
-                    if (row.Length == 0)
+                    var rows = table.Select(string.Format("Index = '{0}' AND Time = '{1}'", table.Rows[i]["Index"], table.Rows[i]["Time"]));
+                    if (rows.Length == 0)
                         continue;
 
-                    foreach (var r in row)
+                    foreach (var r in rows)
                     {
                         groupData.Rows.Add(r.ItemArray);
                     }
 
                     var statistic_row = statistic_table.NewRow();
-                    statistic_row["Index"] = row[0]["Index"];
-                    statistic_row["Time"] = row[0]["Time"];
+                    statistic_row["Index"] = rows[0]["Index"];
+                    statistic_row["Time"] = rows[0]["Time"];
                     // groupData holds only the current pair's rows, so Count is that pair's row
                     // count and Size is their summed Size; it is cleared below before the next
                     // pair.
@@ -706,13 +706,13 @@ namespace AnalyzeMemory
                         row[cl.ColumnName] = dr[cl.ColumnName];
                     }
 
-                    string checkColumn = String.Empty;
-                    DataRow[] dtbfrindSelectedRows;
+                    string filterExpression = String.Empty;
+                    DataRow[] selectedRows;
                     // The second table is searched by the same column value; every value in the
                     // first table must have a match there, or the [0] below throws, and with
                     // several matches only the first is used.
-                    checkColumn = columnName + " = '" + dr[columnName] + "'";
-                    dtbfrindSelectedRows = tableTwo.Select(checkColumn);
+                    filterExpression = columnName + " = '" + dr[columnName] + "'";
+                    selectedRows = tableTwo.Select(filterExpression);
 
                     // The second table adds only the columns the first one lacks, such as
                     // FileLine; the destination must already define each of these names.
@@ -721,7 +721,7 @@ namespace AnalyzeMemory
                         if (tableOne.Columns.Contains(cl.ColumnName))
                             continue;
                         else
-                            row[cl.ColumnName] = dtbfrindSelectedRows[0][cl.ColumnName];
+                            row[cl.ColumnName] = selectedRows[0][cl.ColumnName];
                     }
                     destinationTable.Rows.Add(row);
                 }
