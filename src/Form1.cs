@@ -312,7 +312,7 @@ namespace AnalyzeMemory
                 saveFileDialog1.Title = "儲存CSV檔";
                 // Save writes the grid as shown, whether that is a loaded table, the join or a
                 // compare result.
-                saveFileDialog1.FileName = string.Format("Result.CSV");
+                saveFileDialog1.FileName = "Result.CSV";
 
                 if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                 {
@@ -541,7 +541,7 @@ namespace AnalyzeMemory
 
             DataTable resultTable = new DataTable();
             //是否需要讀取 Headers 記錄
-            int start = HasColumnName == true ? 1 : 0;
+            int start = HasColumnName ? 1 : 0;
 
             if (arrayList != null)
             {
@@ -806,13 +806,11 @@ namespace AnalyzeMemory
                  }
             }
             //訊息存到檔案中
-            string CsvFileName = FileName;
             if (!string.IsNullOrEmpty(s))
             {
                 // Encoding.Default is the system ANSI code page; nothing is written when there is
                 // neither header nor row.
-                File.WriteAllText(CsvFileName, s , Encoding.Default);
-                s = string.Empty;
+                File.WriteAllText(FileName, s , Encoding.Default);
             }
         }
 
@@ -861,11 +859,9 @@ namespace AnalyzeMemory
             }
             //訊息存到檔案中
 
-            string CsvFileName = FileName;
             if (!string.IsNullOrEmpty(s))
             {
-                File.WriteAllText(CsvFileName, s, Encoding.Default);
-                s = string.Empty;
+                File.WriteAllText(FileName, s, Encoding.Default);
             }
         }
 
